@@ -84,7 +84,7 @@ namespace PriraTor.Connectors.ZenviNix.WebApi
 				var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 				if (!response.IsSuccessStatusCode)
 				{
-					throw new ApiException(response.StatusCode, string.IsNullOrEmpty(body) ? $"{(int)response.StatusCode} {response.ReasonPhrase}" : body);
+					throw new ApiException(string.IsNullOrEmpty(body) ? $"{(int)response.StatusCode} {response.ReasonPhrase}" : body);
 				}
 				return JsonConvert.DeserializeObject<T>(body);
 			}
