@@ -1,8 +1,6 @@
-// Stand-in for the PriraTor connector host: settings that raise SettingBrowsing and wait for its handlers.
+// Stand-in for the PriraTor connector host: settings that raise SettingBrowsing and store its new value.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Threading;
 
 using PriraTor.Connectors.Sdk.Client;
 
@@ -34,55 +32,13 @@ namespace PriraTor.Connectors.Sdk.Host
 		public bool Browse(string id, IContext context, ISettings connection_settings)
 		{
 			var args = new SettingBrowsingEventArgs { Context = context, ConnectionSettings = connection_settings, CurrentSetting = this[id], NewValue = this[id].Value };
-			new HandlerSynchronizationContext().Run(() => SettingBrowsing?.Invoke(this, args));
+			SettingBrowsing?.Invoke(this, args);
 
 			if (!args.Cancel)
 			{
 				this[id].Value = args.NewValue;
 			}
 			return !args.Cancel;
-		}
-
-		// Runs the continuations of async void handlers on the calling thread until every handler has finished.
-		private class HandlerSynchronizationContext : SynchronizationContext
-		{
-			private readonly BlockingCollection<Action> _continuations = new BlockingCollection<Action>();
-
-			private int _operations;
-
-			public override void Post(SendOrPostCallback callback, object state) => _continuations.Add(() => callback(state));
-
-			public override void OperationStarted() => Interlocked.Increment(ref _operations);
-
-			public override void OperationCompleted()
-			{
-				if (Interlocked.Decrement(ref _operations) == 0)
-				{
-					_continuations.CompleteAdding();
-				}
-			}
-
-			public void Run(Action action)
-			{
-				var previous = Current;
-				SetSynchronizationContext(this);
-				try
-				{
-					action();
-					if (_operations == 0 && !_continuations.IsAddingCompleted)
-					{
-						_continuations.CompleteAdding();
-					}
-					foreach (var continuation in _continuations.GetConsumingEnumerable())
-					{
-						continuation();
-					}
-				}
-				finally
-				{
-					SetSynchronizationContext(previous);
-				}
-			}
 		}
 	}
 }

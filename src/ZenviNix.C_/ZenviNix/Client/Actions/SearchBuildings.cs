@@ -5,6 +5,7 @@ using PriraTor.Connectors.ZenviNix.WebApi;
 using System;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace PriraTor.Connectors.ZenviNix.Client.Actions
 {
@@ -45,7 +46,7 @@ namespace PriraTor.Connectors.ZenviNix.Client.Actions
       return true;
     }
 
-    private async void OnSettingBrowsing(object sender, SettingBrowsingEventArgs e)
+    private void OnSettingBrowsing(object sender, SettingBrowsingEventArgs e)
     {
       ZenviNixApiClient api_client;
       if (!_clientPool.CreateClient(e.Context, e.ConnectionSettings, out api_client))
@@ -59,7 +60,7 @@ namespace PriraTor.Connectors.ZenviNix.Client.Actions
         switch (e.CurrentSetting.Id)
         {
           case DIVISION_ID:
-            var divisions = await api_client.GetDivisions(CancellationToken.None);
+            var divisions = Task.Run(() => api_client.GetDivisions(CancellationToken.None)).GetAwaiter().GetResult();
             var division_names = divisions.Data.Select((division) => division.Name);
             System.Collections.Generic.IEnumerable<int> chosen_indexes;
             if (e.Context.FormTools.ShowChooseFromListForm("Divisions", "Select a Division",
